@@ -61,17 +61,18 @@ namespace uartMD_Dll.Tests
                 line.WaitFor("D01", 0x01, 0x01, 0x01, 0x55, 0x91, 0xB7);
                 line.WaitFor("D02", 0x01, 0x02, 0x01, 0x49, 0x60, 0x7E);
                 line.WaitFor("D03", 0x01, 0x03, 0x08, 0x00, 0x64, 0x00, 0x65, 0x00, 0x66, 0x00, 0x67, 0x5D, 0xEC);
-                line.WaitFor("D04", 0x01, 0x04, 0x08, 0x03, 0xE8, 0x03, 0xE9, 0x03, 0xEA, 0x03, 0xEB, 0x30, 0xFD);
+                byte[] inputRegisters1 = { 0x01, 0x04, 0x08, 0x03, 0xE8, 0x03, 0xE9, 0x03, 0xEA, 0x03, 0xEB, 0x30, 0xFD };
+                line.WaitFor("D04", inputRegisters1);
                 line.WaitFor("D03", 0x02, 0x03, 0x04, 0x00, 0xC8, 0x00, 0xC9, 0x88, 0x9B);
                 line.WaitFor("D04", 0x02, 0x04, 0x04, 0x07, 0xD0, 0x07, 0xD1, 0x0A, 0x65);
                 Assert.DoesNotContain(line.Events, e => e.Value != null && e.Value[0] == 2 && e.Value[1] != 3 && e.Value[1] != 4);
 
-                // One more whole round of slave 1 after its first D04 since the delete.
+                // A whole round after slave 1's first D04 since the delete, where slave 2 would come next.
                 line.Lib.deletAllModbusSalve(2);
                 line.Clear();
-                line.WaitFor("D04");
+                line.WaitFor("D04", inputRegisters1);
                 line.Clear();
-                line.WaitFor("D04");
+                line.WaitFor("D04", inputRegisters1);
                 Assert.DoesNotContain(line.Events, e => e.Value != null && e.Value[0] == 2);
 
                 line.Lib.clearAllModbusSalve();
@@ -93,21 +94,24 @@ namespace uartMD_Dll.Tests
                 line.Lib.addModbusSlaveScanList(new DeviceMdEnty(1, 16, 0, 0, 8));
                 line.Lib.startModbusWork();
 
-                // Coil 9 on, coils 10 to 13 off, holding register 4 to 0x1234, 5 and 6 to 0x0A0B, 0x0C0D.
+                // Each write's reply is followed by a poll that shows it, before the next write goes
+                // out: the scan is restarted only after the Dxx event is raised.
                 Assert.True(line.Lib.sendModbusMsg(1, 0x05, 9, 1, new byte[] { 0xFF, 0x00 }, 1));
                 line.WaitFor("F00");
                 line.WaitFor("D05");
+                line.WaitFor("D01", 0x01, 0x01, 0x02, 0x55, 0x57, 0xC7, 0x52);
                 line.Lib.sendModbusMsg(1, 0x0F, 10, 4, new byte[] { 0x00 }, 1);
                 line.WaitFor("D0F");
+                line.WaitFor("D01", 0x01, 0x01, 0x02, 0x55, 0x43, 0xC7, 0x5D);
                 line.Lib.sendModbusMsg(1, 0x06, 4, 1, new byte[] { 0x12, 0x34 }, 1);
                 line.WaitFor("D06");
+                line.WaitFor("D03", 0x01, 0x03, 0x10, 0x00, 0x64, 0x00, 0x65, 0x00, 0x66, 0x00, 0x67,
+                    0x12, 0x34, 0x00, 0x69, 0x00, 0x6A, 0x00, 0x6B, 0xAB, 0x80);
                 line.Lib.sendModbusMsg(1, 0x10, 5, 2, new byte[] { 0x0A, 0x0B, 0x0C, 0x0D }, 2);
                 line.WaitFor("D10");
-                Assert.Equal(4, line.Events.Count(e => e.Key == "F00"));
-
-                line.WaitFor("D01", 0x01, 0x01, 0x02, 0x55, 0x43, 0xC7, 0x5D);
                 line.WaitFor("D03", 0x01, 0x03, 0x10, 0x00, 0x64, 0x00, 0x65, 0x00, 0x66, 0x00, 0x67,
                     0x12, 0x34, 0x0A, 0x0B, 0x0C, 0x0D, 0x00, 0x6B, 0xE0, 0x6D);
+                Assert.Equal(4, line.Events.Count(e => e.Key == "F00"));
                 // No poll's reply is left on the line for the next test.
                 line.Lib.stopModbusWork();
                 line.Settle();
