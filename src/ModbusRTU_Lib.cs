@@ -142,8 +142,6 @@ namespace uartMD_Dll
             this.myUartFy.DataReceived += new SerialDataReceivedEventHandler(ComPort_DataReceived);
             //定义超时 这个 可以让waitting 自动退出等待。
             this.myUartFy.ReadTimeout = 1000;
-            // A threshold of 1 raises DataReceived for every byte batch. A reply split across
-            // batches reaches msgDecode in pieces and can fail the CRC check.
             this.myUartFy.ReceivedBytesThreshold = 1;
             this.myUartFy.Close();
         }
@@ -220,10 +218,7 @@ namespace uartMD_Dll
             }
             if (!isexist)
             {
-                // This event is raised with no null check. With no subscriber attached, the call
-                // throws NullReferenceException. The same applies to every other raise of both
-                // events.
-                ModbusRTU_EventCallback("E00",null);
+                ModbusRTU_EventCallback?.Invoke("E00",null);
                 return false;
             }
             //开始建立串口操作
@@ -248,7 +243,7 @@ namespace uartMD_Dll
                 // reported as E00 by the catch.
                 if (this.mComNum == null)
                 {
-                    ModbusRTU_EventCallback("E01", null);
+                    ModbusRTU_EventCallback?.Invoke("E01", null);
                     return;
                 }
                 else
@@ -273,7 +268,7 @@ namespace uartMD_Dll
                                 this.myUartFy.StopBits = StopBits.Two;
                                 break;
                             default:
-                                ModbusRTU_EventCallback("E02", null);
+                                ModbusRTU_EventCallback?.Invoke("E02", null);
                                 return;
                         }
                         switch (mChkLen)
@@ -288,19 +283,19 @@ namespace uartMD_Dll
                                 this.myUartFy.Parity = Parity.Even;
                                 break;
                             default:
-                                ModbusRTU_EventCallback("E03", null);
+                                ModbusRTU_EventCallback?.Invoke("E03", null);
                                 return;
                         }
                         //正常情况下。
                         this.myUartFy.Open();
-                        ModbusRTU_EventCallback("Y00", null);
+                        ModbusRTU_EventCallback?.Invoke("Y00", null);
                         return;
 
                     }
                     catch (Exception)
                     {
                         //打开串口时出现非法的值问题
-                        ModbusRTU_EventCallback("E00", null);
+                        ModbusRTU_EventCallback?.Invoke("E00", null);
                         return;
 
                     }
@@ -377,7 +372,7 @@ namespace uartMD_Dll
 
             debug_LogMy(PackageMsg, PackageMsg.Length, "发送命令=");
 
-            ModbusRTU_EventCallback("F00", null);
+            ModbusRTU_EventCallback?.Invoke("F00", null);
 
             return true;
         }
@@ -395,9 +390,10 @@ namespace uartMD_Dll
                 {
                     byte[] readBuffer = new byte[1024];
 
-                    // Read may return only part of a frame. Each chunk is decoded on its own, as
-                    // explained at the threshold setting.
                     int n = myUartFy.Read(readBuffer, 0, readBuffer.Length);
+                    // A reply can arrive in several batches: read on until it is whole.
+                    while (n < replyLength(readBuffer, n))
+                        n += myUartFy.Read(readBuffer, n, replyLength(readBuffer, n) - n);
 
                     if (n > 0)
                     {
@@ -408,7 +404,7 @@ namespace uartMD_Dll
                         //发送模式，包含读取数据到了。
                         sScanDelayTime = 0;
                         //发送接受数据函数.若是要有读取事件，则需要做如下定义。
-                        ModbusRTU_EventCallback("M00", rebutInbyte);
+                        ModbusRTU_EventCallback?.Invoke("M00", rebutInbyte);
                         //打印收到的数据。
                         debug_LogMy(rebutInbyte, n, "接收数据=");
                         //你可以在客户端不使用此函数，进行自定义的解码函数实现。
@@ -420,23 +416,36 @@ namespace uartMD_Dll
                 }
             }
         }
+        /// <summary>
+        /// The length of a whole reply: 5 bytes for an exception, 5 plus the byte count for a read
+        /// (0x01 to 0x04, 0x42), 8 for a write. Below 3 bytes, the first 3 are read first.
+        /// </summary>
+        private static int replyLength(byte[] msgByte, int n)
+        {
+            if (n < 3)
+                return 3;
+            if (msgByte[1] > 0x80)
+                return 5;
+            if (msgByte[1] <= 0x04 || msgByte[1] == 0x42)
+                return msgByte[2] + 5;
+            return 8;
+        }
         #endregion
 
 
         private void msgDecode(byte[] msgByte)
         {
             // Replies are matched against the slave last written to. Late bytes from an earlier
-            // slave are reported as AE0. A chunk shorter than 2 bytes makes the index or length
-            // arithmetic throw, and the handler's catch drops the chunk silently.
+            // slave are reported as AE0.
             if (msgByte[0] != this.sTempSlaveAddr )
             {
                 //别人的信息，不管
-                ModbusRTU_DecodeCallback("AE0", msgByte);
+                ModbusRTU_DecodeCallback?.Invoke("AE0", msgByte);
                 return;
             }
             else if (msgByte[1] > 0x80)
             {
-                ModbusRTU_DecodeCallback("PE0", msgByte);
+                ModbusRTU_DecodeCallback?.Invoke("PE0", msgByte);
                 return;
             }
             else
@@ -454,19 +463,19 @@ namespace uartMD_Dll
                     switch (msgByte[1])
                     {
                         case 0x01:
-                            ModbusRTU_DecodeCallback("D01", msgByte);
+                            ModbusRTU_DecodeCallback?.Invoke("D01", msgByte);
                             break;
                         case 0x02:
-                            ModbusRTU_DecodeCallback("D02", msgByte);
+                            ModbusRTU_DecodeCallback?.Invoke("D02", msgByte);
                             break;
                         case 0x03:
-                            ModbusRTU_DecodeCallback("D03", msgByte);
+                            ModbusRTU_DecodeCallback?.Invoke("D03", msgByte);
                             break;
                         case 0x04:
-                            ModbusRTU_DecodeCallback("D04", msgByte);
+                            ModbusRTU_DecodeCallback?.Invoke("D04", msgByte);
                             break;
                         case 0x05:
-                            ModbusRTU_DecodeCallback("D05", msgByte);
+                            ModbusRTU_DecodeCallback?.Invoke("D05", msgByte);
                             // Setting the divider to threshold-1 makes the very next tick send a
                             // poll. Coil writes restart at the coil step, and register writes
                             // (0x06, 0x10) restart at the holding-register step, step 2.
@@ -476,35 +485,35 @@ namespace uartMD_Dll
                             this.sHandCmd = false;//表示轮训更加有优先权
                             break;
                         case 0x06:
-                            ModbusRTU_DecodeCallback("D06", msgByte);
+                            ModbusRTU_DecodeCallback?.Invoke("D06", msgByte);
                             sScanDelayTime = this.sScanTimeThr - 1;
                             sScanStep = 2;
                             sScanWhich = 0;
                             this.sHandCmd = false;//表示轮训更加有优先权
                             break;
                         case 0x0F:
-                            ModbusRTU_DecodeCallback("D0F", msgByte);
+                            ModbusRTU_DecodeCallback?.Invoke("D0F", msgByte);
                             sScanDelayTime = this.sScanTimeThr - 1;
                             sScanStep = 0;
                             sScanWhich = 0;
                             this.sHandCmd = false;//表示轮训更加有优先权
                             break;
                         case 0x10:
-                            ModbusRTU_DecodeCallback("D10", msgByte);
+                            ModbusRTU_DecodeCallback?.Invoke("D10", msgByte);
                             sScanDelayTime = this.sScanTimeThr - 1;
                             sScanStep = 2;
                             sScanWhich = 0;
                             this.sHandCmd = false;//表示轮训更加有优先权
                             break;
                         default:
-                            ModbusRTU_DecodeCallback("D00", msgByte);
+                            ModbusRTU_DecodeCallback?.Invoke("D00", msgByte);
                             break;
                     }
                     return;
                 }
                 else
                 {
-                    ModbusRTU_DecodeCallback("CE0", msgByte);
+                    ModbusRTU_DecodeCallback?.Invoke("CE0", msgByte);
                     return;
                 }
             }

@@ -1,4 +1,5 @@
 using System.IO.Ports;
+using System.Threading;
 using uartMD_Dll;
 using Xunit;
 
@@ -54,6 +55,15 @@ namespace uartMD_Dll.Tests
                 Reply(line, device, "AE0", 0x02, 0x03, 0x02, 0x00, 0x2A, 0x7D, 0x9B);
                 Reply(line, device, "PE0", 0x01, 0x83, 0x02, 0xC0, 0xF1);
                 Reply(line, device, "CE0", 0x01, 0x03, 0x02, 0x00, 0x2A, 0x9B, 0x39);
+
+                // A reply that arrives in two pieces is decoded whole.
+                line.Clear();
+                byte[] split = { 0x01, 0x03, 0x02, 0x00, 0x2A, 0x39, 0x9B };
+                device.Write(split, 0, 3);
+                Thread.Sleep(100);
+                device.Write(split, 3, 4);
+                line.WaitFor("D03", split);
+                Assert.DoesNotContain(line.Events, e => e.Key == "CE0" || e.Key == "AE0");
             }
         }
 

@@ -19,10 +19,11 @@ namespace uartMD_Dll.Tests
         public readonly ModbusRTU_Lib Lib;
         readonly List<KeyValuePair<string, byte[]>> events = new List<KeyValuePair<string, byte[]>>();
 
-        public Line(string port, string parity = "None", string stopBits = "1")
+        public Line(string port, string parity = "None", string stopBits = "1", bool rawEvents = true)
         {
             Lib = new ModbusRTU_Lib(port, 9600, 8, parity, stopBits, 2);
-            Lib.ModbusRTU_EventCallback += Add;
+            if (rawEvents)
+                Lib.ModbusRTU_EventCallback += Add;
             Lib.ModbusRTU_DecodeCallback += Add;
         }
 

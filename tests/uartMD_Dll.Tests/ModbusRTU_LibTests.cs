@@ -23,6 +23,13 @@ namespace uartMD_Dll.Tests
                 line.Lib.closeUartOfModbus();
                 Assert.False(line.Lib.sendModbusMsg(1, 0x03, 0, 1, null, 0));
             }
+            // With no handler on ModbusRTU_EventCallback, opening, sending and receiving still work.
+            using (Line line = new Line(Port, rawEvents: false))
+            {
+                Assert.True(line.Lib.openUartOfModbus());
+                Assert.True(line.Lib.sendModbusMsg(1, 0x03, 0, 1, null, 0));
+                line.WaitFor("D03", 0x01, 0x03, 0x02, 0x00, 0x64, 0xB9, 0xAF);
+            }
         }
 
         [Fact]
