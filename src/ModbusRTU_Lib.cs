@@ -537,7 +537,7 @@ namespace uartMD_Dll
             // DataReceived runs on another thread.
             vTimer = new System.Timers.Timer(20);
             // 挂载事件处理程序
-            vTimer.Elapsed += new ElapsedEventHandler(myTime5ms_Task);
+            vTimer.Elapsed += new ElapsedEventHandler(myTime20ms_Task);
             // 自动设定下一个间隔的开始时间
             vTimer.AutoReset = true;
             //启动定时器
@@ -550,7 +550,7 @@ namespace uartMD_Dll
         /// </summary>
         /// <param name="source">事件来源</param>
         /// <param name="e">参数</param>
-        private void myTime5ms_Task(object source, ElapsedEventArgs e)
+        private void myTime20ms_Task(object source, ElapsedEventArgs e)
         {
             this.scanModbusSlaveDevice();
         }
