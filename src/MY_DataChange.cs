@@ -22,9 +22,8 @@ namespace uartMD_Dll
             string xx = "";
             for (int i = 0; i < len; i++)
             {
-                int temp = msg[i];
                 // The output is decimal with a trailing comma: {1,3} gives "1,3,".
-                xx += Convert.ToString(temp);
+                xx += Convert.ToString(msg[i]);
                 xx += ",";
             }
             return xx;
@@ -39,8 +38,8 @@ namespace uartMD_Dll
             byte iReturn;
             // The input needs at least two characters. Any character after the first two is
             // ignored.
-            char b = Convert.ToChar(temp[0]);
-            char c = Convert.ToChar(temp[1]);
+            char b = temp[0];
+            char c = temp[1];
 
             if (b >= 'A' && b <= 'F')
             {

@@ -247,7 +247,6 @@ namespace uartMD_Dll
         public int decodeModbusRtuMsg(int addrTe, byte[] msgBuf, int msgLen)
         {
             // The addrTe argument is not used by either decoder.
-            int errCode = 0;
             //检测设备地址。
             if ((this.deviceAddr != msgBuf[0]) || (4 > msgLen))
             {
@@ -277,7 +276,7 @@ namespace uartMD_Dll
                             return 4;
                         }
                     }
-                    return errCode;
+                    return 0;
                 }
                 else
                 {
